@@ -128,7 +128,7 @@ namespace Sites.Search
                 string id = "";
                 for (ushort i = 0; i < collection.Count; i++)
                 {
-                    int progress = (int)(local_pos * 100f / resultCount + 30f);
+                    int progress = (int)(local_pos * 70f / resultCount + 30f);
                     this.OnSearchProgress(new SearchProgressEventArgs(progress));
                     if (collection[i].Groups[1].Value == id) continue;
                     id = collection[i].Groups[1].Value;

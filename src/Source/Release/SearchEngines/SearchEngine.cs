@@ -1,0 +1,75 @@
+using System;
+
+namespace Sites.Search
+{
+    public delegate void SearchProgressHandler(object sender, SearchProgressEventArgs e);
+    public delegate void SearchFoundHandler(object sender, SearchFoundEventArgs e);
+
+    public abstract class SearchEngine
+    {
+    }
+
+    public class SearchProgressEventArgs : EventArgs
+    {
+        #region Members
+        private int m_progress;
+        #endregion
+
+        public SearchProgressEventArgs(int progress)
+        {
+            m_progress = progress;
+        }
+
+        //-- Progress
+        public int Progress
+        {
+            get
+            {
+                return m_progress;
+            }
+        }
+    }
+
+    public class SearchFoundEventArgs : EventArgs
+    {
+        #region Members
+        private string m_link;
+        private string m_url;
+        private string m_path;
+        #endregion
+
+        public SearchFoundEventArgs(string link, string url, string path)
+        {
+            m_link = link;
+            m_url = url;
+            m_path = path;
+        }
+
+        //-- Link
+        public string Link
+        {
+            get
+            {
+                return m_link;
+            }
+        }
+
+        //-- Url
+        public string Url
+        {
+            get
+            {
+                return m_url;
+            }
+        }
+
+        //-- Path
+        public string Path
+        {
+            get
+            {
+                return m_path;
+            }
+        }
+    }
+}
