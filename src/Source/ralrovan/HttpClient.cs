@@ -6,10 +6,8 @@ namespace ralrovan
 {
     public class HttpClient
     {
-        #region Members
         public CookieContainer cookies = new CookieContainer();
         public HttpWebResponse myResponse;
-        #endregion
 
         //-- GETResponse(url)
         public string GETResponse(string url)

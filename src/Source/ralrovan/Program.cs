@@ -15,14 +15,8 @@ namespace ralrovan
             }
             UfsSearchEngine engine = new UfsSearchEngine();
             Console.WriteLine(engine.Name);
-            engine.SearchProgressEvent += delegate(object sender, SearchProgressEventArgs e)
-            {
-                Console.WriteLine(e.Progress + "%");
-            };
-            engine.SearchFoundEvent += delegate(object sender, SearchFoundEventArgs e)
-            {
-                Console.WriteLine(e.Link + "\t" + e.Url + "\t" + e.Path);
-            };
+            engine.SearchProgressEvent += (sender, e) => Console.WriteLine(e.Progress + "%");
+            engine.SearchFoundEvent += (sender, e) => Console.WriteLine(e.Link + "\t" + e.Url + "\t" + e.Path);
             try
             {
                 engine.Search(args[0], args[1], args[2]);

@@ -19,14 +19,7 @@ namespace ralrovan
             StringBuilder result = new StringBuilder();
             foreach (char c in text)
             {
-                if (c > 255)
-                {
-                    result.Append("&#" + (int)c + ";");
-                }
-                else
-                {
-                    result.Append(c);
-                }
+                result.Append(c > 255 ? "&#" + (int)c + ";" : c.ToString());
             }
             return result.ToString();
         }

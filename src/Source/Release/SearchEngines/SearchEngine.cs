@@ -11,16 +11,13 @@ namespace Sites.Search
 
     public class SearchProgressEventArgs : EventArgs
     {
-        #region Members
         private int m_progress;
-        #endregion
 
         public SearchProgressEventArgs(int progress)
         {
             m_progress = progress;
         }
 
-        //-- Progress
         public int Progress
         {
             get
@@ -32,11 +29,9 @@ namespace Sites.Search
 
     public class SearchFoundEventArgs : EventArgs
     {
-        #region Members
         private string m_link;
         private string m_url;
         private string m_path;
-        #endregion
 
         public SearchFoundEventArgs(string link, string url, string path)
         {
@@ -45,7 +40,6 @@ namespace Sites.Search
             m_path = path;
         }
 
-        //-- Link
         public string Link
         {
             get
@@ -54,7 +48,6 @@ namespace Sites.Search
             }
         }
 
-        //-- Url
         public string Url
         {
             get
@@ -63,7 +56,6 @@ namespace Sites.Search
             }
         }
 
-        //-- Path
         public string Path
         {
             get
