@@ -10,7 +10,7 @@ namespace ralrovan
         public static string MD5(string text)
         {
             byte[] hash = System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(text));
-            return Convert.ToHexString(hash).ToLower();
+            return Convert.ToHexStringLower(hash);
         }
 
         //-- StrToEnt(text)
